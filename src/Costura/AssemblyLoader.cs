@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace Costura
@@ -151,6 +152,10 @@ namespace Costura
             return ResolveAssembly(e.Name);
         }
 
+        /// <summary>
+        /// Runs when the exe's module loads, before App's static LauncherCore field needs KMCCC.Pro.
+        /// </summary>
+        [ModuleInitializer]
         public static void Attach()
         {
             AppDomain currentDomain = AppDomain.CurrentDomain;
@@ -160,5 +165,16 @@ namespace Costura
             }
             currentDomain.AssemblyResolve += resolveHandler;
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// Declared here since net48 lacks it; the compiler runs the marked method when the module loads.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }
