@@ -42,11 +42,11 @@ namespace MMDL
 
                     foreach (FileInfo NextFile in TheFolder.GetFiles())
                     {
-                        // Only the text after the last dot is matched, and the match is
-                        // case-sensitive, so "a.JPG" is skipped.
+                        // Only the text after the last dot is matched, in any case, so "a.JPG" is
+                        // used too.
                         string[] strs = NextFile.Name.Split(new char[] { '.' });
                         string ext = strs[strs.Length - 1];
-                        switch (ext)
+                        switch (ext.ToLowerInvariant())
                         {
                             case "jpg":
                                 ImgFiles.Add(NextFile);
