@@ -25,15 +25,16 @@ namespace MMDL
 
         void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            new MMDL.Resources.ErrorReportWindow(e.ExceptionObject as Exception).Show();
+            // Raised on the thread that failed; the window is made on the UI thread.
+            Dispatcher.Invoke(() => new MMDL.Resources.ErrorReportWindow(e.ExceptionObject as Exception).Show());
         }
 
         void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
             // Marks the task exception as seen, so it does not escalate when the task is
-            // finalized.
+            // finalized. Raised on the finalizer thread; the window is made on the UI thread.
             e.SetObserved();
-            new ErrorReportWindow(e.Exception).Show();
+            Dispatcher.Invoke(() => new ErrorReportWindow(e.Exception).Show());
         }
 
         void Dispatcher_UnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
@@ -41,7 +42,7 @@ namespace MMDL
             // Handled keeps the app running; a XAML parse error caused by a file that failed to
             // load is dropped without a report.
             e.Handled = true;
-            if (e.Exception is System.Xaml.XamlParseException && e.Exception.InnerException != null && e.Exception.InnerException is FileLoadException)
+            if (e.Exception is System.Windows.Markup.XamlParseException && e.Exception.InnerException != null && e.Exception.InnerException is FileLoadException)
             {
                 return;
             }
