@@ -40,7 +40,7 @@ namespace MMDL.Resources
                         butRefresh.Content = "正在获取，请稍候";
                     }));
                     //异步，防止程序卡住
-                    HttpWebResponse response = (HttpWebResponse)getJson.GetResponse();
+                    using HttpWebResponse response = (HttpWebResponse)getJson.GetResponse();
                     RawVersionList versionList = LitJson.JsonMapper.ToObject<RawVersionList>(
                                                     new LitJson.JsonReader(
                                                      new System.IO.StreamReader(response.GetResponseStream())));
@@ -74,7 +74,7 @@ namespace MMDL.Resources
                         butRefresh.IsEnabled = true;
                     }));
                 }
-                catch (TimeoutException ex)
+                catch (Exception ex)
                 {
                     Dispatcher.Invoke(new System.Windows.Forms.MethodInvoker(() =>
                     {
@@ -117,7 +117,7 @@ namespace MMDL.Resources
 
                 WebClient wc = new WebClient();
                 wc.Headers.Add("User-Agent", "MMDLauncher");
-                StringBuilder url = new StringBuilder("http://bmclapi2.bangbang93.com/");
+                StringBuilder url = new StringBuilder("https://bmclapi2.bangbang93.com/");
                 url.Append("versions\\");
                 url.Append(ver).Append("\\");
                 url.Append(ver).Append(".jar");
@@ -133,6 +133,11 @@ namespace MMDL.Resources
                 {
                     wc.DownloadFileCompleted += new AsyncCompletedEventHandler((sender1, e1) =>
                     {
+                        if (e1.Error != null)
+                        {
+                            MessageBox.Show(e1.Error.Message + "\n");
+                            System.IO.File.Delete(root.ToString());
+                        }
                         this.butDLMC.Content = "下载";
                         this.butDLMC.IsEnabled = true;
                     });
