@@ -1,4 +1,3 @@
-using Costura;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -36,13 +35,10 @@ namespace Costura
 
         private static Assembly ReadExistingAssembly(AssemblyName name)
         {
-            AppDomain currentDomain = AppDomain.CurrentDomain;
-            Assembly[] assemblies = currentDomain.GetAssemblies();
-            Assembly[] array = assemblies;
-            foreach (Assembly assembly in array)
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                AssemblyName name2 = assembly.GetName();
-                if (string.Equals(name2.Name, name.Name, StringComparison.InvariantCultureIgnoreCase) && string.Equals(CultureToString(name2.CultureInfo), CultureToString(name.CultureInfo), StringComparison.InvariantCultureIgnoreCase))
+                AssemblyName loadedName = assembly.GetName();
+                if (string.Equals(loadedName.Name, name.Name, StringComparison.InvariantCultureIgnoreCase) && string.Equals(CultureToString(loadedName.CultureInfo), CultureToString(name.CultureInfo), StringComparison.InvariantCultureIgnoreCase))
                 {
                     return assembly;
                 }
@@ -52,11 +48,11 @@ namespace Costura
 
         private static void CopyTo(Stream source, Stream destination)
         {
-            byte[] array = new byte[81920];
+            byte[] buffer = new byte[81920];
             int count;
-            while ((count = source.Read(array, 0, array.Length)) != 0)
+            while ((count = source.Read(buffer, 0, buffer.Length)) != 0)
             {
-                destination.Write(array, 0, count);
+                destination.Write(buffer, 0, count);
             }
         }
 
@@ -91,9 +87,9 @@ namespace Costura
 
         private static byte[] ReadStream(Stream stream)
         {
-            byte[] array = new byte[stream.Length];
-            stream.Read(array, 0, array.Length);
-            return array;
+            byte[] data = new byte[stream.Length];
+            stream.Read(data, 0, data.Length);
+            return data;
         }
 
         private static Assembly ReadFromEmbeddedResources(Dictionary<string, string> assemblyNames, Dictionary<string, string> symbolNames, AssemblyName requestedAssemblyName)
@@ -112,11 +108,11 @@ namespace Costura
                 }
                 rawAssembly = ReadStream(stream);
             }
-            using (Stream stream2 = LoadStream(symbolNames, name))
+            using (Stream symbolStream = LoadStream(symbolNames, name))
             {
-                if (stream2 != null)
+                if (symbolStream != null)
                 {
-                    byte[] rawSymbolStore = ReadStream(stream2);
+                    byte[] rawSymbolStore = ReadStream(symbolStream);
                     return Assembly.Load(rawAssembly, rawSymbolStore);
                 }
             }
@@ -129,19 +125,19 @@ namespace Costura
             {
                 return null;
             }
-            AssemblyName assemblyName2 = new AssemblyName(assemblyName);
-            Assembly assembly = ReadExistingAssembly(assemblyName2);
+            AssemblyName requestedName = new AssemblyName(assemblyName);
+            Assembly assembly = ReadExistingAssembly(requestedName);
             if (assembly != null)
             {
                 return assembly;
             }
-            assembly = ReadFromEmbeddedResources(assemblyNames, symbolNames, assemblyName2);
+            assembly = ReadFromEmbeddedResources(assemblyNames, symbolNames, requestedName);
             if (assembly == null)
             {
-                nullCache.Add(assemblyName, value: true);
-                if (assemblyName2.Flags == AssemblyNameFlags.Retargetable)
+                nullCache.Add(assemblyName, true);
+                if (requestedName.Flags == AssemblyNameFlags.Retargetable)
                 {
-                    assembly = Assembly.Load(assemblyName2);
+                    assembly = Assembly.Load(requestedName);
                 }
             }
             return assembly;
@@ -158,12 +154,11 @@ namespace Costura
         [ModuleInitializer]
         public static void Attach()
         {
-            AppDomain currentDomain = AppDomain.CurrentDomain;
             if (resolveHandler == null)
             {
                 resolveHandler = new ResolveEventHandler(OnAssemblyResolve);
             }
-            currentDomain.AssemblyResolve += resolveHandler;
+            AppDomain.CurrentDomain.AssemblyResolve += resolveHandler;
         }
     }
 }
