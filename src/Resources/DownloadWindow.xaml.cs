@@ -52,9 +52,9 @@ namespace MMDL.Resources
 
                     if (versionList != null)
                     {
-                        foreach (RawVersionList.RemoteVersion tempru2 in versionList.versions)
+                        foreach (RawVersionList.RemoteVersion remoteVersion in versionList.versions)
                         {
-                            dt.Rows.Add(tempru2.id, DateTime.Parse(tempru2.releaseTime), tempru2.type);
+                            dt.Rows.Add(remoteVersion.id, DateTime.Parse(remoteVersion.releaseTime), remoteVersion.type);
                         }
                     }
 
@@ -66,7 +66,7 @@ namespace MMDL.Resources
                         listMC.Items.SortDescriptions.Add(new SortDescription("RelTime", ListSortDirection.Descending));
                     }));
                 }
-                catch (WebException ex)
+                catch (WebException)
                 {
                     Dispatcher.Invoke(new System.Windows.Forms.MethodInvoker(() =>
                     {
@@ -74,7 +74,7 @@ namespace MMDL.Resources
                         butRefresh.IsEnabled = true;
                     }));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     Dispatcher.Invoke(new System.Windows.Forms.MethodInvoker(() =>
                     {
