@@ -58,7 +58,7 @@ namespace MMDL
 
 
         }
-        private void button6666_Click(object sender, RoutedEventArgs e)
+        private void SaveSetting_Click(object sender, RoutedEventArgs e)
         {
             try
             {
