@@ -19,7 +19,7 @@ namespace MMDL
     /// </summary>
     public partial class MainWindow : MetroWindow
     {
-        List<string> lostFlie = new List<string>();
+        List<string> lostFile = new List<string>();
         public MainWindow()
         {
             InitializeComponent();
@@ -62,11 +62,11 @@ namespace MMDL
 
 
                     Random random = new Random();
-                    ImageBrush xx = new ImageBrush();
+                    ImageBrush bgBrush = new ImageBrush();
                     // With no images, Next(0) returns 0 and the indexer throws; the catch leaves
                     // the default background.
-                    xx.ImageSource = new BitmapImage(new Uri(ImgFiles[random.Next(ImgFiles.Count)].FullName, UriKind.RelativeOrAbsolute));
-                    bgLabel.Background = xx;
+                    bgBrush.ImageSource = new BitmapImage(new Uri(ImgFiles[random.Next(ImgFiles.Count)].FullName, UriKind.RelativeOrAbsolute));
+                    bgLabel.Background = bgBrush;
                 }
                 catch
                 {
